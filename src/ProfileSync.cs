@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Web;
 using Newtonsoft.Json;
+using Serilog;
 using res = RestSharp;
 
 using zalreTec.Data;
@@ -21,28 +22,26 @@ namespace zalreTec
     class ProfileSync
     {
         // NetDocs varliables that are available to all ProfileSync Methods
-        string access_token_nd = "";
-        string CABINET_ND = "";
-        string REPOSITORY_ND = "";
-        res.RestClient restClientND;
+        protected static string access_token_nd = "";
+        internal string CABINET_ND = "";
+        internal string REPOSITORY_ND = "";
+        protected res.RestClient restClientND;
         Dictionary<string, List<MatterType>> dictMatterTypeByOffice = new Dictionary<string, List<MatterType>>();
-        List<RepositoryUser> users = new List<RepositoryUser>();
-        List<RepositoryGroup> groups = new List<RepositoryGroup>();
+        protected List<RepositoryUser> users = new List<RepositoryUser>();
+        protected List<RepositoryGroup> groups = new List<RepositoryGroup>();
 
 
         int docFetchCount = 0;
         int wsProcessed = 0;
 
         string logTimestamp = "";
-        string refresh_token_nd = "";
-        string authorizationCode = "";
+        protected static string refresh_token_nd = "";
+        protected string authorizationCode = "";
 
         const string LOG_FOLDER = "";
 
-        LoginWindow lw;
-
         [STAThread]
-        internal void Execute(bool firstRun = false)
+        internal void Execute(bool force = false)
         {
             // A stop request made between runs is honoured before any config is read or any
             // request is sent. CanStop tells the host that it may finish.
@@ -54,7 +53,7 @@ namespace zalreTec
             }
             Serilog.Log.Information("App directory: " + Global.AppPath);
 
-            if (firstRun == true)
+            if (force == true)
             {
                 logTimestamp = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 Serilog.Log.Information("zalreTec Version " + Global.AppVersion);
@@ -134,7 +133,7 @@ namespace zalreTec
                     // Sign-in happens only on the first run. Later runs reuse the access and
                     // refresh tokens kept in the fields, so every config in a run shares the same
                     // tokens.
-                    if (firstRun == true)
+                    if (force == true)
                     {
                         NetDocuments netDocs = new NetDocuments();
                         if (config.Authentication == "Client")
@@ -1302,7 +1301,7 @@ namespace zalreTec
         /// Only the Accept header is set here. Wrappers add their own parameters, and
         /// ExecuteRequestND adds the Authorization header.
         /// </summary>
-        private res.RestRequest FormRequest(res.Method method, string data, bool useXML)
+        protected res.RestRequest FormRequest(res.Method method, string data, bool useXML)
         {
             bool xmlused = useXML;
             res.RestRequest request = new res.RestRequest(data, method);
@@ -1341,7 +1340,7 @@ namespace zalreTec
         }
 
 
-        private res.IRestResponse ExecuteRequestND(res.RestRequest request)
+        protected res.IRestResponse ExecuteRequestND(res.RestRequest request)
         {
             // TLS 1.2 is set process-wide before every call, so requests go out over TLS 1.2
             // whatever the process default is.

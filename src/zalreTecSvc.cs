@@ -7,6 +7,7 @@ namespace zalreTec
     class zalreTecSvc : ServiceBase
     {
         private static System.Timers.Timer aTimer;
+        private static bool signedIn = false;
         private IContainer components = null;
 
 
@@ -28,7 +29,9 @@ namespace zalreTec
         {
             aTimer.Enabled = false;
             ProfileSync ps = new ProfileSync();
-            ps.Execute(force: false);
+            // The first run signs in; later runs reuse its tokens.
+            ps.Execute(force: !signedIn);
+            signedIn = true;
             aTimer.Enabled = true;
         }
 

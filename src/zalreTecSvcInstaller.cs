@@ -15,7 +15,7 @@ namespace zalreTec
             //set the privileges
             serviceProcessInstaller.Account = ServiceAccount.NetworkService;
 
-            serviceInstaller.ServiceName = "zalreTec";
+            serviceInstaller.ServiceName = Global.svcName;
             serviceInstaller.DisplayName = "Solrelin/NetDocuments Workspace Creation Tool";
             serviceInstaller.StartType = ServiceStartMode.Automatic;
             serviceInstaller.Description = "Solrelin/NetDocuments Workspace Creation Tool";
