@@ -1136,8 +1136,9 @@ namespace zalreTec
         {
             string returnResult = "";
             // The search text is URL-encoded, so spaces and symbols in the search text stay inside
-            // the q parameter.
-            string controller = "v1/Search/" + CABINET_ND + "?q=" + HttpUtility.UrlEncode(needle);
+            // the q parameter. Uri, not HttpUtility: under Mono, HttpUtility swaps in the web
+            // configuration, and a service's AppDomain then loses its appSettings.
+            string controller = "v1/Search/" + CABINET_ND + "?q=" + Uri.EscapeDataString(needle);
             bool useXML = false;
             res.RestRequest request = FormRequest(res.Method.GET, controller, useXML);
 

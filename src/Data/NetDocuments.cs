@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using res = RestSharp;
@@ -76,10 +75,10 @@ namespace zalreTec.Data
             LoginWindow lw = new LoginWindow();
             lw.OnAuthCodeChange += code => authorizationCode = code;
             lw.LoginBrowser.Navigate(Global.GetNetDocumentsBaseLoginURL
-                + "?client_id=" + HttpUtility.UrlEncode(Global.GetClientID)
+                + "?client_id=" + Uri.EscapeDataString(Global.GetClientID)
                 + "&scope=" + Global.GetNetDocumentsRequestScope
                 + "&response_type=" + Global.GetNetDocumentsResponseType
-                + "&redirect_uri=" + HttpUtility.UrlEncode(Global.GetRedirectURI));
+                + "&redirect_uri=" + Uri.EscapeDataString(Global.GetRedirectURI));
             lw.ShowDialog();
         }
 
