@@ -2,11 +2,11 @@
 // documents and search, kept in memory from the seed file.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
 using Mono.Data.Sqlite;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -68,7 +68,7 @@ namespace Stubs
         public void Handle(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
-            string[] path = request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(HttpUtility.UrlDecode).ToArray();
+            string[] path = request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
             string route = request.HttpMethod + " " + string.Join("/", path.Take(2));
 
             if (route == "POST v1/OAuth")
@@ -105,7 +105,7 @@ namespace Stubs
                     FindWorkspace(context, path);
                     break;
                 case "POST v1/Workspace":
-                    CreateWorkspace(context, HttpUtility.ParseQueryString(StandIns.Body(request)));
+                    CreateWorkspace(context, Form(request));
                     break;
                 case "PUT v1/Workspace":
                     Profile(context, seed.Workspaces, path[2]);
@@ -141,7 +141,7 @@ namespace Stubs
         {
             string[] basic = Encoding.UTF8.GetString(Convert.FromBase64String((context.Request.Headers["Authorization"] ?? "Basic ").Substring(6))).Split(new[] { ':' }, 2);
             string[] client = basic[0].Split('|');
-            var form = HttpUtility.ParseQueryString(StandIns.Body(context.Request));
+            NameValueCollection form = Form(context.Request);
             string grant = form["grant_type"];
 
             if (basic.Length != 2 || client[0] != seed.ClientId || basic[1] != seed.ClientSecret)
@@ -214,7 +214,17 @@ namespace Stubs
                 StandIns.Reply(context, 200, Json(workspace));
         }
 
-        private void CreateWorkspace(HttpListenerContext context, System.Collections.Specialized.NameValueCollection form)
+        // application/x-www-form-urlencoded fields (System.Web is left out: under Mono it swaps the
+        // configuration of the AppDomain it runs in).
+        private static NameValueCollection Form(HttpListenerRequest request)
+        {
+            NameValueCollection form = new NameValueCollection();
+            foreach (string[] field in StandIns.Body(request).Split('&').Select(f => f.Split(new[] { '=' }, 2)))
+                form[Uri.UnescapeDataString(field[0].Replace('+', ' '))] = field.Length > 1 ? Uri.UnescapeDataString(field[1].Replace('+', ' ')) : "";
+            return form;
+        }
+
+        private void CreateWorkspace(HttpListenerContext context, NameValueCollection form)
         {
             StubCabinet cabinet = seed.Cabinets.FirstOrDefault(c => c.Id == form["cabinet"]);
             if (cabinet == null)

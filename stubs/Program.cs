@@ -77,7 +77,6 @@ namespace Stubs
         {
             byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body));
             context.Response.StatusCode = status;
-            context.Response.StatusDescription = System.Web.HttpWorkerRequest.GetStatusDescription(status);
             context.Response.ContentType = "application/json";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
