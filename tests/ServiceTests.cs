@@ -35,7 +35,7 @@ namespace zalreTec.Tests
             }
 
             Assert.Equal(new[] { "Success" }, Sql("SELECT Result FROM Service"));
-            string log = File.ReadAllText(Directory.GetFiles(Path.Combine(root, "Logs"), "zalreTec*.log").Single());
+            string log = File.ReadAllText(Directory.GetFiles(Path.Combine(root, "Logs"), "zalreTec2*.log").Single());
             Assert.Contains("Stopping service as requested.", log);
             Assert.DoesNotContain("[ERR]", log);
         }

@@ -33,7 +33,7 @@ namespace zalreTec.Tests
             Assert.Contains("URL=http://127.0.0.1:18480/neWeb2/goid.aspx?id=" + workspace.EnvId, link.Content);
             Assert.Equal("Real Estate", State.Folders.Single(f => f.EnvId == "folder-seed").Profile[3]);
             Assert.Equal("Real Estate", State.Documents.Single(d => d.EnvId == "document-seed").Profile[3]);
-            string log = File.ReadAllText(Directory.GetFiles(Path.Combine(Global.AppPath, "Logs"), "zalreTec*.log").Single());
+            string log = File.ReadAllText(Directory.GetFiles(Path.Combine(Global.AppPath, "Logs"), "zalreTec2*.log").Single());
             Assert.Contains("Finished running configurations.", log);
         }
 
@@ -41,6 +41,8 @@ namespace zalreTec.Tests
         public void ExistingWorkspaceGetsTheNewProfileAndNoSecondLink()
         {
             LinkConfig config = Prepare("Existing", new[] { "6001", "Dell Co", "6001-001", "Estate", "Tax" });
+            config.LogLevel = "VERBOSE";
+            Save(config);
             new ProfileSync().Execute(force: true);
             Sql("UPDATE Existing SET [Practice Area] = 'Estates', Result = NULL");
             new ProfileSync().Execute(force: false);
@@ -48,6 +50,9 @@ namespace zalreTec.Tests
             Assert.Equal("Estates", Workspace("6001-001").Profile[3]);
             Assert.Single(State.Documents, d => d.Name == "6001-001 - Estate.url");
             Assert.Equal(new[] { "Success" }, Sql("SELECT Result FROM Existing"));
+            string verbose = Directory.GetFiles(Path.Combine(Global.AppPath, "Logs"), "zalreTecVerbose*.log").Single();
+            using (StreamReader reader = new StreamReader(new FileStream(verbose, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                Assert.Contains("Practice Area: Estates", reader.ReadToEnd());
         }
 
         [Fact]
