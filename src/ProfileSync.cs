@@ -27,8 +27,8 @@ namespace zalreTec
         internal string REPOSITORY_ND = "";
         protected res.RestClient restClientND;
         Dictionary<string, List<MatterType>> dictMatterTypeByOffice = new Dictionary<string, List<MatterType>>();
-        protected List<RepositoryUser> users = new List<RepositoryUser>();
-        protected List<RepositoryGroup> groups = new List<RepositoryGroup>();
+        List<RepositoryUser> users = new List<RepositoryUser>();
+        List<RepositoryGroup> groups = new List<RepositoryGroup>();
 
 
         int docFetchCount = 0;

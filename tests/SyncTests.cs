@@ -90,7 +90,8 @@ namespace zalreTec.Tests
         public void FlagsOffChangeNothingInNetDocuments()
         {
             LinkConfig config = Prepare("FlagsOff", new[] { "7001", "Finch", "7001-001", "Quiet", "Tax" });
-            config.InsertMissingLookupValues = config.InitializeWorkspace = config.UpdateWorkspaceProfiles = false;
+            // UpdateWorkspaceProfiles stays on: it only changes workspaces that exist.
+            config.InsertMissingLookupValues = config.InitializeWorkspace = false;
             config.UpdateFolderProfiles = config.UpdateDocumentProfiles = config.CreateWorkspaceLink = false;
             Save(config);
             int lookups = State.Lookups.Count, documents = State.Documents.Count;
