@@ -28,11 +28,17 @@ namespace zalreTec
         private static void OnTimedEvent(Object source, System.Timers.ElapsedEventArgs e)
         {
             aTimer.Enabled = false;
-            ProfileSync ps = new ProfileSync();
-            // The first run signs in; later runs reuse its tokens.
-            ps.Execute(force: !signedIn);
-            signedIn = true;
-            aTimer.Enabled = true;
+            try
+            {
+                ProfileSync ps = new ProfileSync();
+                // The first run signs in; later runs reuse its tokens.
+                ps.Execute(force: !signedIn);
+                signedIn = true;
+            }
+            finally
+            {
+                aTimer.Enabled = true;
+            }
         }
 
         protected override void OnStop()

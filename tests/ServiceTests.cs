@@ -10,7 +10,7 @@ namespace zalreTec.Tests
     public class ServiceTests
     {
         [Fact]
-        public void ServiceSignsInOnItsFirstRunSyncsAndStopsOnSigterm()
+        public void ServiceKeepsRunningUntilItsSettingsAreWrittenThenSignsInSyncsAndStopsOnSigterm()
         {
             Prepare("Service", new[] { "9001", "Ives", "9001-001", "Lease", null });
             // The program as installed: its own folder with bin/, Settings/ and this project's
@@ -21,12 +21,14 @@ namespace zalreTec.Tests
             foreach (string file in Directory.GetFiles(System.AppDomain.CurrentDomain.BaseDirectory))
                 File.Copy(file, Path.Combine(root, "bin", Path.GetFileName(file)), true);
             File.Copy(System.AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, Path.Combine(root, "bin", "zalreTec.exe.config"), true);
-            File.Copy(Global.UserSettingsPath, Path.Combine(root, "Settings", "settings.json"));
 
             ProcessStartInfo start = new ProcessStartInfo("mono-service", "--no-daemon -l:" + root + "/service.lock " + root + "/bin/zalreTec.exe") { UseShellExecute = false };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (Process service = Process.Start(start))
             {
+                // Its first ticks fail, as the settings file is only written after it starts.
+                Thread.Sleep(3000);
+                File.Copy(Global.UserSettingsPath, Path.Combine(root, "Settings", "settings.json"));
                 for (int i = 0; i < 60 && Sql("SELECT Result FROM Service").Single() == null; i++)
                     Thread.Sleep(500);
                 Thread.Sleep(2000);
