@@ -79,6 +79,7 @@ namespace zalreTec
                 });
             }
 
+            AppDomain.CurrentDomain.UnhandledException -= UnhandledExceptionTrapper;
             AppDomain.CurrentDomain.UnhandledException += UnhandledExceptionTrapper;
 
             string authenticationMethod = "", resultCode= "";
@@ -283,6 +284,8 @@ namespace zalreTec
                 acl = new List<Access>();
             
             ProfileValue profileValue = getProfileValueND(attrNum, parent, profileId, ref status, ref errMsg);
+            if (profileValue == null)
+                return null;
 
             List<Access> existingPermissions = profileValue.Access?.Permissions;
             if (existingPermissions == null)
@@ -351,6 +354,8 @@ namespace zalreTec
 
 
             ProfileValue profileValue = getProfileValueND(attrNum, parent, profileId, ref status, ref errMsg);
+            if (profileValue == null)
+                return null;
 
             List<Access> existingPermissions = profileValue.Access?.Permissions;
             if (existingPermissions == null)
@@ -416,6 +421,7 @@ namespace zalreTec
                 if (response.ErrorMessage == "The operation has timed out")
                 {
                     request = PutRequest(controller, "", useXML);
+                    request.AddParameter("customattributes", jsonAttr);
                     response = ExecuteRequestND(request);
                 }
                 returnResult = response.Content;
@@ -505,6 +511,8 @@ namespace zalreTec
                 if (response.ErrorMessage == "The operation has timed out")
                 {
                     request = PutRequest(controller, jsonBody, useXML);
+                    request.AddParameter("validate", "changed");
+                    request.AddParameter("partialProfiling", "true");
                     response = ExecuteRequestND(request);
                 }
                 returnResult = response.Content;
