@@ -47,9 +47,15 @@ namespace zalreTec.Authentication
 
             // The whole file is treated as the protected payload. Decrypting needs the same
             // entropy bytes that StoreToken used.
-            byte[] textOutput = Encryption.DecryptDataFromStream(new byte[16], DataProtectionScope.LocalMachine, outStream, (int)outStream.Length);
-
-            outStream.Close();
+            byte[] textOutput;
+            try
+            {
+                textOutput = Encryption.DecryptDataFromStream(new byte[16], DataProtectionScope.LocalMachine, outStream, (int)outStream.Length);
+            }
+            finally
+            {
+                outStream.Close();
+            }
 
             return Encoding.ASCII.GetString(textOutput);
         }
