@@ -17,7 +17,7 @@ namespace zalreTec
         private void LoginBrowser_Navigating(object sender, NavigatingCancelEventArgs e)
         {
             // Landing on the service's mobile home page blanks the browser.
-            if ((e.Uri).AbsoluteUri.Contains("/neWeb2/mobile/home.aspx"))
+            if (e.Uri.AbsoluteUri.Contains("/neWeb2/mobile/home.aspx"))
             {
                 LoginBrowser.Navigate("about:blank");
             }

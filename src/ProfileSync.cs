@@ -1045,7 +1045,6 @@ namespace zalreTec
             // AttrNum is filled in from the argument so that setProfileValueND and
             // updateProfileValueND can build the same URL from the returned object.
             resultValue.AttrNum = attrNum;
-            string test = JsonConvert.SerializeObject(resultValue);
 
             return resultValue;
         }
@@ -1312,9 +1311,8 @@ namespace zalreTec
         /// </summary>
         protected res.RestRequest FormRequest(res.Method method, string data, bool useXML)
         {
-            bool xmlused = useXML;
             res.RestRequest request = new res.RestRequest(data, method);
-            if (xmlused)
+            if (useXML)
                 request.AddHeader("Accept", "application/xml");
             else
                 request.AddHeader("Accept", "application/json");

@@ -62,7 +62,6 @@ namespace zalreTec.LinkObjects
         {
             using (StreamWriter file = new StreamWriter(File.Open(filename, FileMode.Create)))
             {
-                JsonSerializer serializer = new JsonSerializer();
                 string jsonString = JsonConvert.SerializeObject(this, Formatting.Indented);
                 file.Write(jsonString);
             }
