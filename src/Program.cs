@@ -19,11 +19,11 @@ namespace zalreTec
             var consoleLogger = new LoggerConfiguration()
                         .MinimumLevel.Debug()
                         .MinimumLevel.ControlledBy(Global.levelSwitch)
-                        .WriteTo.Console(LogEventLevel.Verbose, "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}{Exception}", null, null, null, null, false, null);
+                        .WriteTo.Console(outputTemplate: "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}{Exception}");
 
 
             using (var log = consoleLogger
-                .WriteTo.File(Global.LogPath + @"/zalreTec.log", LogEventLevel.Verbose, "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", null, 1073741824L, null, false, false, null, RollingInterval.Day, false, null, null, null, null)
+                .WriteTo.File(Global.LogPath + @"/zalreTec.log", outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", rollingInterval: RollingInterval.Day, retainedFileCountLimit: null)
                 .CreateLogger())
             {
                 Log.Logger = log;
