@@ -892,7 +892,7 @@ namespace zalreTec
             return returnResult;
         }
 
-        public string UpdateSeachProfile(string searchId, List<CustomAttribute> customAttributes,
+        public string UpdateSearchProfile(string searchId, List<CustomAttribute> customAttributes,
                                   ref string status, ref string errMsg)
         {
             string returnString = "";
